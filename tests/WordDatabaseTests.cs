@@ -1,10 +1,14 @@
+using System;
 using EnglishLearning.Scripts;
 using Xunit;
 
 namespace EnglishLearning.Tests;
 
-public class WordDatabaseTests
+public class WordDatabaseTests : IDisposable
 {
+    // The quiz tests draw from the shared list, so each test here puts word.json back.
+    public void Dispose() => WordDatabase.LoadFromJsonString(QuizTests.WordJson);
+
     [Fact]
     public void LoadReadsTheWordJsonShapeInAnyCaseAndKeepsTheListOnMalformedJson()
     {
