@@ -52,6 +52,12 @@ public class QuizTests
         Tree.RunFrame();
     }
 
+    private static void AnswerAndContinue(bool right)
+    {
+        Click(Buttons.First(b => IsRight(b) == right));
+        Click(Buttons[0]);
+    }
+
     [Fact]
     public void CardPlayIsHeldForAQuizOnAWordFromWordJson()
     {
@@ -65,8 +71,7 @@ public class QuizTests
         var word = Assert.Single(words, w => w.Word == WordLabel.Text);
         Assert.Equal($"{word.Translations[0].Type} {word.Translations[0].Translation}", Buttons.Single(IsRight).Text);
 
-        Click(Buttons.First(b => !IsRight(b)));
-        Click(Buttons[0]);
+        AnswerAndContinue(right: false);
     }
 
     [Fact]
@@ -103,8 +108,7 @@ public class QuizTests
         Play();
         Assert.True(Panel.Visible);
         Assert.Equal(played, Card.PlayCount);
-        Click(Buttons.Single(IsRight));
-        Click(Buttons[0]);
+        AnswerAndContinue(right: true);
         Assert.Equal(played + 1, Card.PlayCount);
     }
 
@@ -118,8 +122,7 @@ public class QuizTests
 
         Assert.Equal(word, WordLabel.Text);
         Assert.Equal(played, Card.PlayCount);
-        Click(Buttons.Single(IsRight));
-        Click(Buttons[0]);
+        AnswerAndContinue(right: true);
         Assert.Equal(played + 1, Card.PlayCount);
     }
 
