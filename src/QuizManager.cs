@@ -61,7 +61,10 @@ public partial class QuizManager : Node
     /// </summary>
     private void ShowQuizDeferred()
     {
-        _quizPanel?.ShowQuiz();
+        if (_quizPanel != null)
+            _quizPanel.ShowQuiz();
+        else
+            TryPlayCard_Patch.ResumePlay();
     }
     
 

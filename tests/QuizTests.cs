@@ -127,7 +127,7 @@ public class QuizTests
     }
 
     [Fact]
-    public void EmptyWordListLetsTheHeldPlayThrough()
+    public void WithoutAWordOrAQuizPanelTheHeldPlayGoesThrough()
     {
         WordDatabase.LoadFromJsonString("[]");
         try
@@ -141,6 +141,21 @@ public class QuizTests
         finally
         {
             WordDatabase.LoadFromJsonString(WordJson);
+        }
+
+        // As when res://QuizPanel.tscn fails to load: the manager is set, its panel is not.
+        var panelField = typeof(QuizManager).GetField("_quizPanel", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        panelField.SetValue(QuizManager.Instance, null);
+        try
+        {
+            var played = Card.PlayCount;
+            Play();
+            Play();
+            Assert.Equal(played + 2, Card.PlayCount);
+        }
+        finally
+        {
+            panelField.SetValue(QuizManager.Instance, Panel);
         }
     }
 }
