@@ -77,7 +77,7 @@ public partial class QuizManager : Node
             return;
         }
 
-        var file = FileAccess.Open(path, FileAccess.ModeFlags.Read);
+        using var file = FileAccess.Open(path, FileAccess.ModeFlags.Read);
         if (file == null)
         {
             Log.Error($"无法打开 words.json");

@@ -179,13 +179,14 @@ namespace Godot
             SceneRoot(path) is { } root ? new PackedScene(root) as T : null;
     }
 
-    public class FileAccess
+    /// <summary>Holds the file open from Open until Dispose.</summary>
+    public class FileAccess : IDisposable
     {
         public enum ModeFlags { Read = 1 }
 
-        private readonly string _path;
+        private readonly StreamReader _reader;
 
-        private FileAccess(string path) => _path = path;
+        private FileAccess(string path) => _reader = new StreamReader(path);
 
         private static string Globalize(string path) =>
             path.StartsWith("res://") ? Path.Combine(AppContext.BaseDirectory, path[6..]) : path;
@@ -195,7 +196,9 @@ namespace Godot
         public static FileAccess? Open(string path, ModeFlags flags) =>
             FileExists(path) ? new FileAccess(Globalize(path)) : null;
 
-        public string GetAsText() => File.ReadAllText(_path);
+        public string GetAsText() => _reader.ReadToEnd();
+
+        public void Dispose() => _reader.Dispose();
     }
 }
 
