@@ -57,8 +57,13 @@ public partial class QuizPanel : Control
         ResetButtons();
         foreach (var button in buttons)
         {
-            // Decoys are random words, so a decoy can match the correct text or another decoy.
-            button.Text = FormatTranslation(WordDatabase.GetRandomWord());
+            // Decoys are random words; one showing the correct text gives way to the next word in
+            // the list that doesn't. Decoys may still match each other.
+            var decoy = WordDatabase.GetRandomWord();
+            var at = WordDatabase.Words.IndexOf(decoy);
+            for (var step = 1; step < WordDatabase.Words.Count && FormatTranslation(decoy) == _correctText; step++)
+                decoy = WordDatabase.Words[(at + step) % WordDatabase.Words.Count];
+            button.Text = FormatTranslation(decoy);
             button.Pressed += OnWrongPressed;
         }
         switch (correctIndex)

@@ -35,7 +35,7 @@ public class QuizTests
 
     private static Button[] Buttons => [.. Enumerable.Range(1, 4).Select(i => Panel.GetNode<Button>($"%Answer{i}Button"))];
 
-    // Decoys may show the answer's text, so the right button is the one wired to the right handler.
+    // The right button is the one wired to the right handler; a one-word list shows its text on all four.
     private static bool IsRight(Button button) =>
         ((Delegate)typeof(Button).GetField("Pressed", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(button)!)
         .GetInvocationList().Any(handler => handler.Method.Name == "OnCorrectPressed");
