@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Text.Json;
-using Godot;
 using MegaCrit.Sts2.Core.Logging;
 
 namespace EnglishLearning.Scripts;
@@ -20,11 +19,11 @@ public static class WordDatabase
             {
                 PropertyNameCaseInsensitive = true
             });
-            MegaCrit.Sts2.Core.Logging.Log.Info($"Loaded {Words.Count} words from database", 2);
+            Log.Info($"Loaded {Words.Count} words from database", 2);
         }
         catch (System.Exception ex)
         {
-            MegaCrit.Sts2.Core.Logging.Log.Error($"Failed to load word database: {ex.Message}", 2);
+            Log.Error($"Failed to load word database: {ex.Message}", 2);
         }
     }
 
