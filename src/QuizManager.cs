@@ -80,7 +80,7 @@ public partial class QuizManager : Node
         using var file = FileAccess.Open(path, FileAccess.ModeFlags.Read);
         if (file == null)
         {
-            Log.Error($"无法打开 words.json");
+            Log.Error("无法打开 words.json");
             return;
         }
 

@@ -34,7 +34,7 @@ public static class TryPlayCard_Patch
             // Only one play may wait on the quiz; any other play meanwhile is dropped, not queued.
             if (_waitingForUI)
             {
-                Log.Warn($"Already waiting for UI, blocking this call");
+                Log.Warn("Already waiting for UI, blocking this call");
                 return false;
             }
             
